@@ -54,6 +54,15 @@ public sealed class DoubleMaximumKeyword : IJsonSchemaKeyword, IEquatable<Double
     }
 
     /// <summary>
+    /// Builds the constraint for evaluation, which this keyword does not support either.
+    /// </summary>
+    public KeywordConstraint GetConstraint(SchemaConstraint schemaConstraint,
+        ReadOnlySpan<KeywordConstraint> localConstraints, EvaluationContext context)
+    {
+        throw new NotImplementedException("this keyword is used for write maximum value only");
+    }
+
+    /// <summary>
     /// Indicates whether the current object is equal to another object of the same type.
     /// </summary>
     /// <param name="other">An object to compare with this object.</param>
@@ -84,8 +93,7 @@ public sealed class DoubleMaximumKeyword : IJsonSchemaKeyword, IEquatable<Double
 }
 
 /// <summary>
-/// Writes the keyword name together with its value, so the schema writer gets a complete "maximum":
-/// value pair.
+/// Writes only the keyword's value; the schema writer writes the "maximum" name before it.
 /// </summary>
 internal class DoubleMaximumKeywordJsonConverter : JsonConverter<DoubleMaximumKeyword>
 {
@@ -98,8 +106,8 @@ internal class DoubleMaximumKeywordJsonConverter : JsonConverter<DoubleMaximumKe
     public override void Write(Utf8JsonWriter writer, DoubleMaximumKeyword value,
         JsonSerializerOptions options)
     {
-        // A value of 1.5 is written as "maximum": 1.5.
-        writer.WriteNumber(DoubleMaximumKeyword.Name, value.Value);
+        // A value of 1.5 is written as 1.5, after the "maximum" name.
+        writer.WriteNumberValue(value.Value);
     }
 }
 
@@ -146,6 +154,15 @@ public sealed class DoubleMinimumKeyword : IJsonSchemaKeyword, IEquatable<Double
     }
 
     /// <summary>
+    /// Builds the constraint for evaluation, which this keyword does not support either.
+    /// </summary>
+    public KeywordConstraint GetConstraint(SchemaConstraint schemaConstraint,
+        ReadOnlySpan<KeywordConstraint> localConstraints, EvaluationContext context)
+    {
+        throw new NotImplementedException("this keyword is used for write minimum value only");
+    }
+
+    /// <summary>
     /// Indicates whether the current object is equal to another object of the same type.
     /// </summary>
     /// <param name="other">An object to compare with this object.</param>
@@ -185,8 +202,8 @@ internal class DoubleMinimumKeywordJsonConverter : JsonConverter<DoubleMinimumKe
     public override void Write(Utf8JsonWriter writer, DoubleMinimumKeyword value,
         JsonSerializerOptions options)
     {
-        // A value of -0.25 is written as "minimum": -0.25.
-        writer.WriteNumber(DoubleMinimumKeyword.Name, value.Value);
+        // A value of -0.25 is written as -0.25, after the "minimum" name.
+        writer.WriteNumberValue(value.Value);
     }
 }
 /// <summary>

@@ -272,8 +272,7 @@ namespace UiPath.StudioCommon.CustomEntities;
                             SyntaxFactory.Attribute(
                                     SyntaxFactory.QualifiedName(
                                         SyntaxFactory.QualifiedName(
-                                            SyntaxFactory.QualifiedName(
-                                                SyntaxFactory.AliasQualifiedName(SyntaxFactory.IdentifierName(SyntaxFactory.Token(SyntaxKind.GlobalKeyword)), SyntaxFactory.IdentifierName("System")), SyntaxFactory.IdentifierName("Reflection")), SyntaxFactory.IdentifierName("AssemblyVersion"))))
+                                            SyntaxFactory.AliasQualifiedName(SyntaxFactory.IdentifierName(SyntaxFactory.Token(SyntaxKind.GlobalKeyword)), SyntaxFactory.IdentifierName("System")), SyntaxFactory.IdentifierName("Reflection")), SyntaxFactory.IdentifierName("AssemblyVersion")))
                                 .WithArgumentList(SyntaxFactory.AttributeArgumentList(SyntaxFactory.SingletonSeparatedList(
                                     SyntaxFactory.AttributeArgument(
                                         SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal("1.0.0"))))))))

@@ -65,7 +65,7 @@ namespace UiPath.StudioCommon.CustomEntities
         /// Turns any text into an identifier by replacing each disallowed character with _HEX_,
         /// e.g. "1a b" becomes "_31_a_20_b".
         /// </summary>
-        internal static string EnsureValidCSharpIdentifier(string identifier)
+        internal static string EnsureValidCSharpIdentifier(this string identifier)
         {
             // Starting capacity is at least 200 chars, or 1.5 times the input length for longer
             // names, to leave room for escapes.
@@ -108,7 +108,7 @@ namespace UiPath.StudioCommon.CustomEntities
         /// Keeps the original name both for JSON serialization and as the display label, because
         /// the property name itself may be escaped.
         /// </summary>
-        internal static IReadOnlyList<EntityAttribute> AddPropertyAttributes(string originalEntityName)
+        internal static IReadOnlyList<EntityAttribute> AddPropertyAttributes(this string originalEntityName)
         {
             var namedAttributeArgument = new EntityAttributeArgumentValue(originalEntityName);
             var namedAttribute = new EntityAttribute(typeof(JsonPropertyAttribute))

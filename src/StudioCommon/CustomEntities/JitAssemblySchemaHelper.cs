@@ -1,10 +1,6 @@
 using System.Activities.DesignViewModels;
 using System.Collections.Immutable;
-using UiPath.Activities.System.Webv2.Models;
-using UiPath.ActivitiesMetadataRuntime;
 using UiPath.StudioCommon;
-using UiPath.StudioCommon.Experimental;
-using UiPath.StudioCommon.Metadata.Models;
 
 namespace UiPath.StudioCommon.CustomEntities;
 

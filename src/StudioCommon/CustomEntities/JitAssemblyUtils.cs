@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using UiPath.StudioCommon.CustomEntities.Models;
-using UiPath.StudioCommon.CustomEntities.Models.Dto;
 
 namespace UiPath.StudioCommon.CustomEntities
 {

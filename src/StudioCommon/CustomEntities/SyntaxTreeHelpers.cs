@@ -45,7 +45,7 @@ internal static class SyntaxTreeHelpers
     /// Returns null when FullName is null, as for generic type parameters. Example: List&lt;int&gt;
     /// gives "global::System.Collections.Generic.List&lt;global::System.Int32&gt;".
     /// </summary>
-    internal static string GetFriendlyFullName(Type? type)
+    internal static string GetFriendlyFullName(this Type? type)
     {
         var name = type?.FullName;
         if (name == null)

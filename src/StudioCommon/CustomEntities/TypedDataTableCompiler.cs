@@ -18,6 +18,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Emit;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using Scriban.Runtime;
 
 namespace UiPath.StudioCommon.CustomEntities
 {

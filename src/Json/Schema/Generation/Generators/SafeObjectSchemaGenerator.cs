@@ -84,7 +84,7 @@ internal class SafeObjectSchemaGenerator : ISchemaGenerator
                     attributes.Add(new WriteOnlyAttribute(true));
 
                 var childContext = SchemaGenerationContextCache.Get(member.GetMemberType(), attributes);
-                var propertyName = SchemaGeneratorConfiguration.Current.PropertyNamingMethod(member.Name);
+                var propertyName = SchemaGeneratorConfiguration.Current.PropertyNameResolver(member);
                 var propertyNameAttribute = attributes.OfType<JsonPropertyNameAttribute>().FirstOrDefault();
                 if (propertyNameAttribute != null)
                     propertyName = propertyNameAttribute.Name;

@@ -1,0 +1,3 @@
+namespace UiPath.StudioCommon.CustomEntities;
+
+public delegate ValueTask AsyncEventHandler<in T>(T argument);
