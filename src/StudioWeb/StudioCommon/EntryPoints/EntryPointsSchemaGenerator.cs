@@ -126,6 +126,14 @@ internal static class JsonSchemaUtils
         // Runs before the generators are added so the replaced standard generator is in place for
         // this configuration.
         SafeObjectSchemaGeneratorExtensions.ReplaceBrokenStandardSchemaGenerator();
+        // The double bounds of float and double are written by keywords of their own, which the
+        // schema writer accepts only once registered. They share their names with the standard
+        // keywords, so those are registered again after them to stay the ones that schemas are
+        // read with.
+        SchemaKeywordRegistry.Register<DoubleMinimumKeyword>();
+        SchemaKeywordRegistry.Register<DoubleMaximumKeyword>();
+        SchemaKeywordRegistry.Register<MinimumKeyword>();
+        SchemaKeywordRegistry.Register<MaximumKeyword>();
         options.Generators.Add(new BooleanSchemaGenerator());
         options.Generators.Add(new BooleanSchemaGenerator());
         options.Generators.Add(new ByteSchemaGenerator());
