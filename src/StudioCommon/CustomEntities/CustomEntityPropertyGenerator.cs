@@ -131,8 +131,8 @@ namespace UiPath.StudioCommon.CustomEntities;
         {
             // Reserved keywords such as "class" are prefixed with @, so a property may use a
             // keyword name; contextual keywords are not reserved and pass through unchanged.
-            return SyntaxFactory.Identifier(SyntaxFacts.IsReservedKeyword(SyntaxFacts.GetKeywordKind(property.Name))
-                ? "@" + property.Name
-                : property.Name);
+            return SyntaxFacts.IsReservedKeyword(SyntaxFacts.GetKeywordKind(property.Name))
+                ? SyntaxFactory.VerbatimIdentifier(default, property.Name, property.Name, default)
+                : SyntaxFactory.Identifier(property.Name);
         }
     }

@@ -34,7 +34,7 @@ namespace UiPath.StudioCommon.JitCustomTypes.Services
 
             // An explicit bundle name wins over the schema title. When the name is absent and the
             // title yields null, MissingMemberException is thrown.
-            var entity = bundleName ?? schema.GetTitle().EnsureValidCSharpIdentifier() ?? throw new MissingMemberException("Title");
+            var entity = bundleName ?? schema.GetTitle()?.EnsureValidCSharpIdentifier() ?? throw new MissingMemberException("Title");
             // A schema without properties yields an entity with no properties.
             var properties = schema.GetProperties() ?? new Dictionary<string, JsonSchema>();
 

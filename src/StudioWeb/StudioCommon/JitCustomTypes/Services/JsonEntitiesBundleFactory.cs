@@ -316,8 +316,9 @@ internal static class JsonEntitiesBundleFactory
     // root element behaves differently
     private static string PropertyFilter(JProperty property, string typeName)
     {
-        // The direct properties of the root object belong to the bundle type itself.
-        if (property.Parent is {Type: JTokenType.Object, Parent: null})
+        // The direct properties of the root object, or of the objects of a root array, belong to
+        // the bundle type itself.
+        if (property.Parent is {Type: JTokenType.Object, Parent: null or {Type: JTokenType.Array, Parent: null}})
             return typeName;
 
         // A property inside an object that is a property value, as in "Foo": { "Bar": 1 }, belongs
