@@ -38,10 +38,7 @@ namespace System.Activities.DesignViewModels
     {
         public DefaultDesignPropertiesViewModel(IDesignerServiceManager services)
         {
-            Services = services;
         }
-
-        public IDesignerServiceManager Services { get; }
 
         public DesignPropertiesViewModelOptions Options { get; } = new();
 

@@ -27,7 +27,10 @@ public class ViewModelFactoryTests
         public void TrackException(Type type, string operation, Exception exception) => Tracked.Add((type, operation, exception));
     }
 
-    public class PlainViewModel(IDesignerServiceManager services) : DefaultDesignPropertiesViewModel(services);
+    public class PlainViewModel(IDesignerServiceManager services) : DefaultDesignPropertiesViewModel(services)
+    {
+        public IDesignerServiceManager Services => services;
+    }
 
     public class OtherViewModel(IDesignerServiceManager services) : DefaultDesignPropertiesViewModel(services);
 
