@@ -89,6 +89,37 @@ public class TypedDataTableCompilerTests
             (metadata.Namespace, metadata.BundleName, metadata.DataTableName, metadata.DataRowName));
     }
 
+    [Theory]
+    [InlineData(null)]
+    [InlineData("Keywords")]
+    public void CompileV3_CompilesKeywordColumnsAndAColumnNamedResources(string bundleName)
+    {
+        var compilerParams = new TypedDataTableCompilerParamsV3
+        {
+            AssemblyName = "Keywords" + bundleName, Namespace = "", BundleName = bundleName, DataTableName = "KeywordTable", DataRowName = "KeywordRow",
+            Schema = [Column("class", typeof(string)), Column("event", typeof(int)), Column("Resources", typeof(string), ("NameKey", "ViewModelConstructorFailed"))],
+            ResourceManager = new ResourceManagerDto
+            {
+                ResourceManagerName = "UiPath.StudioWeb.StudioCommon.Properties.Resource",
+                ResourceManagerAssemblyName = typeof(Templates).Assembly.GetName().Name
+            }
+        };
+
+        var result = new TypedDataTableCompiler(new ListLogger(), RuntimeReferences.All).CompileV3(compilerParams);
+
+        Assert.True(result.Success, string.Join("\n", result.CompilationErrors));
+        var assembly = Assembly.Load(result.Bytes);
+        var rowType = assembly.GetType("System.Data.KeywordRow")!;
+        var table = (DataTable)Activator.CreateInstance(assembly.GetType("System.Data.KeywordTable")!)!;
+        var row = table.NewRow();
+        rowType.GetProperty("class")!.SetValue(row, "A");
+        rowType.GetProperty("event")!.SetValue(row, 2);
+        rowType.GetProperty("Resources")!.SetValue(row, "R");
+        Assert.Equal(["A", 2, "R"], row.ItemArray);
+        Assert.Equal("The properties view model of this activity could not be created.",
+            TypeDescriptor.GetProperties(rowType)["Resources"]!.DisplayName);
+    }
+
     [Fact]
     public void CompileV2_ReturnsBytesOrLoggedDiagnostics()
     {
