@@ -29,14 +29,15 @@ public class JitAssemblySchemaHelperTests
         {
             ConstructorArguments = [new("Base.AddressConverter, Base.Entities") { Type = typeof(EntityTypeReference) }]
         });
-        JitAssemblyCompilerCommand[] commands = [Command("Orders", byTypeName), Command("Other"), Command("Customers", byType), Command("Base.Entities", baseBundle)];
+        var coreLib = typeof(int).Assembly.GetName().Name!;
+        JitAssemblyCompilerCommand[] commands = [Command("Orders", byTypeName), Command("Other"), Command("Customers", byType), Command("Base.Entities", baseBundle), Command(coreLib)];
 
         var result = JitAssemblySchemaHelper.SortCommandsByDependencies(new JitAssemblySchema { JitAssemblyCompilerCommands = [.. commands] });
 
         Assert.True(result.Success);
         Assert.True(result.SortWasPerformed);
-        Assert.Equal(["Base.Entities", "Orders", "Customers", "Other"], result.SortedCommands.Select(c => c.EntityAssemblyKey.AssemblyName));
-        Assert.Equal(new[] { "Base.Entities", typeof(int).Assembly.GetName().Name, typeof(TypeConverterAttribute).Assembly.GetName().Name }.Order(),
+        Assert.Equal(["Base.Entities", "Orders", "Customers", "Other", coreLib], result.SortedCommands.Select(c => c.EntityAssemblyKey.AssemblyName));
+        Assert.Equal(new[] { "Base.Entities", coreLib, typeof(TypeConverterAttribute).Assembly.GetName().Name }.Order(),
             JitAssemblySchemaHelper.GetReferencedAssemblyNamesWithoutLoading(byTypeName).Order());
         Assert.Same(byType, commands[2].BundleOptions.ConvertToBundleOptions().CreateBundle().Result);
     }

@@ -65,6 +65,7 @@ public class SchemaFactoryTests
         Assert.Equal("""{"type":"integer","minimum":-2147483648,"maximum":2147483647}""", Input("count").ToJsonString());
         Assert.Equal("""{"type":"integer","minimum":-9223372036854775808,"maximum":9223372036854775807}""", Input("total").ToJsonString());
         Assert.Equal("""{"type":"integer","minimum":0,"maximum":255}""", Output("flag").ToJsonString());
+        Assert.Equal("number", (string)Input("amount")["type"]);
         Assert.Equal(decimal.MaxValue, (decimal)Input("amount")["maximum"]);
         Assert.Equal("number", (string)Input("ratio")["type"]);
         Assert.Equal(double.MinValue, (double)Input("ratio")["minimum"]);

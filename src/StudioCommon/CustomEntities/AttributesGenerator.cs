@@ -108,10 +108,10 @@ namespace UiPath.StudioCommon.CustomEntities
             }
 
             // Enums come after the switch because none of its cases match them; the result looks
-            // like (Ns.MyEnum)3, which also covers flag combinations that have no single member
-            // name.
+            // like (Ns.MyEnum)(3), which also covers flag combinations that have no single member
+            // name; the parentheses keep a negative value a cast rather than a subtraction.
             if (value.GetType().IsEnum)
-                return SyntaxFactory.ParseExpression($"({value.GetType().GetFriendlyFullName()}){GetEnumValueAsNumeric()}");
+                return SyntaxFactory.ParseExpression($"({value.GetType().GetFriendlyFullName()})({GetEnumValueAsNumeric()})");
 
             // Each array element goes through this same method, so nested and mixed element kinds
             // follow the same rules.

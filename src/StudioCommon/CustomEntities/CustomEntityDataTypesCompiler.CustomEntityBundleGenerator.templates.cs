@@ -12,18 +12,21 @@ partial class CustomEntityBundleGenerator
                                                  
                                                      private static global::System.Reflection.FieldInfo GetPropertyChangingField(object source)
                                                      {
-                                                         var t = source.GetType();
-                                                         if (PropertyChangingCache.TryGetValue(t, out var eventField)) return eventField;
-                                                 
-                                                         while (t != null)
+                                                         lock (PropertyChangingCache)
                                                          {
-                                                             eventField = t.GetField("PropertyChanging", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
-                                                             if (eventField != null)
-                                                                 break;
-                                                             t = t.BaseType;
+                                                             var t = source.GetType();
+                                                             if (PropertyChangingCache.TryGetValue(t, out var eventField)) return eventField;
+                                                 
+                                                             while (t != null)
+                                                             {
+                                                                 eventField = t.GetField("PropertyChanging", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
+                                                                 if (eventField != null)
+                                                                     break;
+                                                                 t = t.BaseType;
+                                                             }
+                                                             PropertyChangingCache[source.GetType()] = eventField;
+                                                             return eventField;
                                                          }
-                                                         PropertyChangingCache[source.GetType()] = eventField;
-                                                         return eventField;
                                                      }
                                                  
                                                      private static readonly global::System.Collections.Generic.Dictionary<System.Type, global::System.Reflection.FieldInfo> PropertyChangedCache =
@@ -31,18 +34,21 @@ partial class CustomEntityBundleGenerator
                                                  
                                                      private static global::System.Reflection.FieldInfo GetPropertyChangedField(object source)
                                                      {
-                                                         var t = source.GetType();
-                                                         if (PropertyChangedCache.TryGetValue(t, out var eventField)) return eventField;
-                                                 
-                                                         while (t != null)
+                                                         lock (PropertyChangedCache)
                                                          {
-                                                             eventField = t.GetField("PropertyChanged", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
-                                                             if (eventField != null)
-                                                                 break;
-                                                             t = t.BaseType;
+                                                             var t = source.GetType();
+                                                             if (PropertyChangedCache.TryGetValue(t, out var eventField)) return eventField;
+                                                 
+                                                             while (t != null)
+                                                             {
+                                                                 eventField = t.GetField("PropertyChanged", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
+                                                                 if (eventField != null)
+                                                                     break;
+                                                                 t = t.BaseType;
+                                                             }
+                                                             PropertyChangedCache[source.GetType()] = eventField;
+                                                             return eventField;
                                                          }
-                                                         PropertyChangedCache[source.GetType()] = eventField;
-                                                         return eventField;
                                                      }
                                                  
                                                      public static void OnPropertyChanging(object source, string propertyName, global::System.Runtime.CompilerServices.ITuple tuple)

@@ -126,7 +126,7 @@ public static class JitAssemblySchemaHelper
             var bundle = map[bundleAssemblyName].BundleOptions?.EntitiesBundle;
 
             foreach (var referencedAssemblyName in GetReferencedAssemblyNamesWithoutLoading(bundle)
-                         .Where(map.ContainsKey))
+                         .Where(graph.ContainsKey))
             {
                 // Edges run from the referenced assembly to the bundle that references it, so a
                 // bundle is dequeued only after everything it depends on. A bundle referencing

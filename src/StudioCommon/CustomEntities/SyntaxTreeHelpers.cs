@@ -65,8 +65,12 @@ internal static class SyntaxTreeHelpers
 
         if (type.IsGenericType)
         {
-            // Drops the arity suffix, turning "List`1" into "List".
-            return name.Split('`')[0] + "<" + string.Join(", ", type.GetGenericArguments().Select(GetFriendlyFullName).ToArray()) + ">";
+            // Drops the arity suffixes, turning "List`1" into "List", and gives each nesting level its
+            // own type arguments, turning "Outer`1+Inner`1" into "Outer<A>.Inner<B>".
+            var arguments = new Queue<string>(type.GetGenericArguments().Select(GetFriendlyFullName));
+            return string.Join(".", name.Split('[')[0].Split('+').Select(part => part.Split('`') is [var simple, var arity]
+                ? simple + "<" + string.Join(", ", Enumerable.Range(0, int.Parse(arity)).Select(_ => arguments.Dequeue())) + ">"
+                : part));
         }
 
         return name.Replace("+", ".");

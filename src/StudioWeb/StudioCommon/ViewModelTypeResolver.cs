@@ -31,9 +31,9 @@ public class ViewModelTypeResolver : IViewModelTypeResolver
 
         if (vmType is not null)
         {
-            // A generic view model is closed with the activity's type arguments, so the two must
-            // have the same number of generic parameters.
-            return vmType.IsGenericType && activityType.IsGenericType
+            // An open generic view model is closed with the activity's type arguments, so the two
+            // must have the same number of generic parameters.
+            return vmType.IsGenericTypeDefinition && activityType.IsGenericType
                 ? vmType.MakeGenericType(activityType.GetGenericArguments())
                 : vmType;
         }

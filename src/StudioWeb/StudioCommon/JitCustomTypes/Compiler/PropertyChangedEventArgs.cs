@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -48,11 +49,11 @@ internal class PropertyChangedEventArgs_bce574d32a4845c4b02032e8f265cf76 : Prope
 static class CodeGenHelper_bce574d32a4845c4b02032e8f265cf76
 {
     /// <summary>
-    /// Plain dictionaries with no locking, so concurrent first lookups from several threads are not
-    /// coordinated.
+    /// Concurrent dictionaries, so first lookups from several threads may each walk the type, and
+    /// the cache stays intact.
     /// </summary>
-    private static readonly Dictionary<Type, FieldInfo> PropertyChangingCache = new();
-    private static readonly Dictionary<Type, FieldInfo> PropertyChangedCache = new();
+    private static readonly ConcurrentDictionary<Type, FieldInfo> PropertyChangingCache = new();
+    private static readonly ConcurrentDictionary<Type, FieldInfo> PropertyChangedCache = new();
 
     private static FieldInfo GetPropertyChangingField(object source)
     {

@@ -9,7 +9,7 @@ using Json.Schema.Generation.Intents;
 namespace UiPath.StudioWeb.StudioCommon.SapIntegration.JsonSchemaNet;
 
 /// <summary>
-/// Maps decimal to an integer schema, so generated schemas accept only whole numbers for decimal
+/// Maps decimal to a number schema, so generated schemas accept fractional values for decimal
 /// arguments, bounded by the decimal range.
 /// </summary>
 internal sealed class DecimalSchemaGenerator : IntegerSchemaGenerator<decimal>
@@ -89,7 +89,7 @@ internal sealed class Int64SchemaGenerator : IntegerSchemaGenerator<long>
 }
 
 /// <summary>
-/// Base for integral types: bounds are held as decimal because it represents every value from
+/// Base for integral types and decimal: bounds are held as decimal because it represents every value from
 /// long.MinValue to ulong.MaxValue exactly, which double could not.
 /// </summary>
 internal abstract class IntegerSchemaGenerator<T> : ISchemaGenerator
@@ -105,8 +105,9 @@ internal abstract class IntegerSchemaGenerator<T> : ISchemaGenerator
 
     public void AddConstraints(SchemaGenerationContextBase context)
     {
-        // Emits "integer" rather than "number", so fractional values fail validation.
-        context.Intents.Add(new TypeIntent(SchemaValueType.Integer));
+        // Emits "integer" rather than "number", so fractional values fail validation; decimal alone
+        // is fractional and emits "number".
+        context.Intents.Add(new TypeIntent(typeof(T) == typeof(decimal) ? SchemaValueType.Number : SchemaValueType.Integer));
 
         context.Intents.Add(new MinimumIntent(Min));
         context.Intents.Add(new MaximumIntent(Max));
