@@ -17,6 +17,8 @@ internal sealed class DecimalSchemaGenerator : IntegerSchemaGenerator<decimal>
     public DecimalSchemaGenerator()
         : base(decimal.MinValue, decimal.MaxValue)
     { }
+
+    protected override SchemaValueType SchemaValueType => SchemaValueType.Number;
 }
 
 internal sealed class DoubleSchemaGenerator : DoubleSchemaGenerator<double>
@@ -89,8 +91,8 @@ internal sealed class Int64SchemaGenerator : IntegerSchemaGenerator<long>
 }
 
 /// <summary>
-/// Base for integral types and decimal: bounds are held as decimal because it represents every value from
-/// long.MinValue to ulong.MaxValue exactly, which double could not.
+/// Base for integral types and decimal: bounds are held as decimal because it represents every
+/// value from long.MinValue to ulong.MaxValue exactly, which double could not.
 /// </summary>
 internal abstract class IntegerSchemaGenerator<T> : ISchemaGenerator
 {
@@ -103,11 +105,12 @@ internal abstract class IntegerSchemaGenerator<T> : ISchemaGenerator
     public decimal Max { get; }
     public decimal Min { get; }
 
+    protected virtual SchemaValueType SchemaValueType => SchemaValueType.Integer;
+
     public void AddConstraints(SchemaGenerationContextBase context)
     {
-        // Emits "integer" rather than "number", so fractional values fail validation; decimal alone
-        // is fractional and emits "number".
-        context.Intents.Add(new TypeIntent(typeof(T) == typeof(decimal) ? SchemaValueType.Number : SchemaValueType.Integer));
+        // Integral types emit "integer" rather than "number", so fractional values fail validation.
+        context.Intents.Add(new TypeIntent(SchemaValueType));
 
         context.Intents.Add(new MinimumIntent(Min));
         context.Intents.Add(new MaximumIntent(Max));
