@@ -30,11 +30,10 @@ internal static class TypeBuilderHelpers
         var propertyBuilder = typeBuilder.DefineProperty(propertyName, PropertyAttributes.HasDefault, propertyType,
             null);
 
-        // The combined flags equal FamORAssem, so the accessors are protected internal.
         MethodBuilder getterBuilder =
             typeBuilder.DefineMethod(
                 $"get_{propertyName}",
-                MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig |
+                MethodAttributes.Public | MethodAttributes.HideBySig |
                 MethodAttributes.SpecialName,
                 propertyType,
                 Type.EmptyTypes);
@@ -49,7 +48,7 @@ internal static class TypeBuilderHelpers
         MethodBuilder setterBuilder =
             typeBuilder.DefineMethod(
                 $"set_{propertyName}",
-                MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig |
+                MethodAttributes.Public | MethodAttributes.HideBySig |
                 MethodAttributes.SpecialName,
                 null,
                 new[] { propertyType });
@@ -76,13 +75,13 @@ internal static class TypeBuilderHelpers
     /// The attribute type needs a public constructor taking a single string. Otherwise
     /// GetConstructor returns null and CustomAttributeBuilder throws.
     /// </summary>
-    private static void ApplyStringAttribute(string propertyJsonName, PropertyBuilder propertyBuilder, Type attributeType)
+    private static void ApplyStringAttribute(string value, PropertyBuilder propertyBuilder, Type attributeType)
     {
-        var jsonPropertyNameBuilder = new CustomAttributeBuilder(
+        var attributeBuilder = new CustomAttributeBuilder(
             attributeType.GetConstructor(new[] { typeof(string) })!,
-            new object[] { propertyJsonName }
+            new object[] { value }
         );
 
-        propertyBuilder.SetCustomAttribute(jsonPropertyNameBuilder);
+        propertyBuilder.SetCustomAttribute(attributeBuilder);
     }
 }
