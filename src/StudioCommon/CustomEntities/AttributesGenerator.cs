@@ -121,12 +121,10 @@ namespace UiPath.StudioCommon.CustomEntities
             // Any other type cannot be turned into a constant and stops generation.
             throw new NotSupportedException($"Attribute argument value not supported for code generation: {value.GetType()}");
 
-            CastExpressionSyntax GetUnaryCast(SyntaxToken typekeyword, IConvertible val)
+            CastExpressionSyntax GetUnaryCast(SyntaxToken typeKeyword, IConvertible val)
             {
-                TypeSyntax type(SyntaxToken kind) => SyntaxFactory.PredefinedType(kind);
-
                 return SyntaxFactory.CastExpression(
-                    type(typekeyword),
+                    SyntaxFactory.PredefinedType(typeKeyword),
                     SyntaxFactory.LiteralExpression(SyntaxKind.NumericLiteralExpression, SyntaxFactory.Literal(val.ToInt32(null))));
             }
         }
@@ -135,7 +133,7 @@ namespace UiPath.StudioCommon.CustomEntities
         {
             if (items == null) throw new ArgumentNullException(nameof(items));
 
-            var rep = items.Cast<object>()
+            var elements = items.Cast<object>()
                            .Select(item => CreateConstantExpression(item));
 
             return SyntaxFactory.ArrayCreationExpression(
@@ -145,7 +143,7 @@ namespace UiPath.StudioCommon.CustomEntities
                                         SyntaxFactory.OmittedArraySizeExpression())))))
                         .WithInitializer(
                         SyntaxFactory.InitializerExpression(
-                        SyntaxKind.ArrayInitializerExpression, SyntaxFactory.SeparatedList(rep)));
+                        SyntaxKind.ArrayInitializerExpression, SyntaxFactory.SeparatedList(elements)));
         }
         /// <summary>
         /// Uses the resolved value when resolution succeeds; otherwise falls back to the raw value.

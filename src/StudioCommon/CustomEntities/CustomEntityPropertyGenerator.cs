@@ -38,10 +38,8 @@ namespace UiPath.StudioCommon.CustomEntities;
             var propertyDeclaration = SyntaxFactory.PropertyDeclaration(type, GetIdentifier(property))
                 .WithModifiers(SyntaxFactory.TokenList(GetMemberAccessTokens(property)));
             propertyDeclaration = AddAttributes(propertyDeclaration, property.Attributes);
-            // Despite its name, this step adds the empty get and set accessors that make the
-            // declaration an auto-property.
-            var indentifiedProperty = IndentPropertyDeclaration(propertyDeclaration);
-            yield return indentifiedProperty;
+            // Adds the empty get and set accessors that make the declaration an auto-property.
+            yield return AddAutoPropertyAccessors(propertyDeclaration);
         }
 
         protected virtual TypeSyntax CreateTypeSyntax(EntityProperty property)
@@ -112,7 +110,7 @@ namespace UiPath.StudioCommon.CustomEntities;
             }
         }
 
-        internal static PropertyDeclarationSyntax IndentPropertyDeclaration(PropertyDeclarationSyntax p)
+        internal static PropertyDeclarationSyntax AddAutoPropertyAccessors(PropertyDeclarationSyntax p)
         {
             return p.WithAccessorList(
                 SyntaxFactory.AccessorList(

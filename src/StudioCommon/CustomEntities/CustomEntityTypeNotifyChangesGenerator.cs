@@ -190,7 +190,7 @@ namespace UiPath.StudioCommon.CustomEntities
             {
                 visited.Add(baseType.Name);
                 yield return baseType;
-                baseType = string.IsNullOrEmpty(baseType.BaseType?.DefinitionName) || !Bundle.TryResolveType(baseType.BaseType.DefinitionName, out EntityType novel) || visited.Contains(novel.Name) ? null : novel;
+                baseType = string.IsNullOrEmpty(baseType.BaseType?.DefinitionName) || !Bundle.TryResolveType(baseType.BaseType.DefinitionName, out EntityType nextBaseType) || visited.Contains(nextBaseType.Name) ? null : nextBaseType;
             }
         }
 

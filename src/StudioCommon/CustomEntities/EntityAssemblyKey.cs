@@ -5,7 +5,7 @@ namespace UiPath.StudioCommon.CustomEntities;
 public sealed class EntityAssemblyKey: IEquatable<EntityAssemblyKey>
 {
     /// <summary>
-    /// 62 symbols; ToBase63 divides by 62, so every index stays in range.
+    /// 62 symbols; ToBase62 divides by 62, so every index stays in range.
     /// </summary>
     private const string Digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
     
@@ -35,7 +35,7 @@ public sealed class EntityAssemblyKey: IEquatable<EntityAssemblyKey>
     {
         // Digits come out least significant first, so 62 gives "01". Any uint needs one to six
         // digits.
-        string ToBase63(uint value)
+        string ToBase62(uint value)
         {
             var builder = new StringBuilder();
             do
@@ -64,7 +64,7 @@ public sealed class EntityAssemblyKey: IEquatable<EntityAssemblyKey>
         for (int index = 0; index < 4; index++)
         {
             uint number = BitConverter.ToUInt32(bytes, index * 4);
-            sb.Append(ToBase63(number));
+            sb.Append(ToBase62(number));
         }
         
         return $"{bundleName}.{sb}";

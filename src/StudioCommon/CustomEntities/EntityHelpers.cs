@@ -45,15 +45,14 @@ namespace UiPath.StudioCommon.CustomEntities
             var jitNameSegments = new List<string> { assemblyIdentity.Name, "SWEntities", options.BundleName.Trim() };
 
             var jitName = string.Join(".", jitNameSegments);
-            string UrlEncodedHash = string.IsNullOrEmpty(options.Hash) ? null : JitAssemblyUtils.StringToBase64(options.Hash);
+            string encodedHash = string.IsNullOrEmpty(options.Hash) ? null : JitAssemblyUtils.StringToBase64(options.Hash);
 
-            var entityAssemblyIdentity = new EntityAssemblyKey
+            return new EntityAssemblyKey
             {
                 Name = jitName,
-                Hash = UrlEncodedHash,
+                Hash = encodedHash,
                 AssemblyName = EntityAssemblyKey.CreateAssemblyName(options.BundleName)
             };
-            return entityAssemblyIdentity;
         }
 
         internal static Task<EntitiesBundle> GetEntitiesBundle(BundleOptions options)
@@ -110,18 +109,18 @@ namespace UiPath.StudioCommon.CustomEntities
         /// </summary>
         internal static IReadOnlyList<EntityAttribute> AddPropertyAttributes(this string originalEntityName)
         {
-            var namedAttributeArgument = new EntityAttributeArgumentValue(originalEntityName);
-            var namedAttribute = new EntityAttribute(typeof(JsonPropertyAttribute))
+            var jsonPropertyArgument = new EntityAttributeArgumentValue(originalEntityName);
+            var jsonPropertyAttribute = new EntityAttribute(typeof(JsonPropertyAttribute))
             {
-                ConstructorArguments = new List<EntityAttributeArgumentValue> { namedAttributeArgument }
+                ConstructorArguments = new List<EntityAttributeArgumentValue> { jsonPropertyArgument }
             };
 
-            var namedAttributeArgument2 = new EntityAttributeArgumentValue(originalEntityName);
-            var namedAttribute2 = new EntityAttribute(typeof(DisplayNameAttribute))
+            var displayNameArgument = new EntityAttributeArgumentValue(originalEntityName);
+            var displayNameAttribute = new EntityAttribute(typeof(DisplayNameAttribute))
             {
-                ConstructorArguments = new List<EntityAttributeArgumentValue> { namedAttributeArgument2 }
+                ConstructorArguments = new List<EntityAttributeArgumentValue> { displayNameArgument }
             };
-            return new List<EntityAttribute> { namedAttribute, namedAttribute2 }.AsReadOnly();
+            return new List<EntityAttribute> { jsonPropertyAttribute, displayNameAttribute }.AsReadOnly();
         }
     }
 }

@@ -142,12 +142,11 @@ public static class JitAssemblySchemaHelper
             inDegree[childAssemblyName]++;
         }
 
-        // Despite the name, this is true whenever any bundle references another bundle. With no
-        // such edges the original command order is returned unchanged and SortWasPerformed stays
-        // false.
-        var hasCycle = inDegree.Any(x => x.Value > 0);
+        // True whenever any bundle references another bundle. With no such edges the original
+        // command order is returned unchanged and SortWasPerformed stays false.
+        var hasDependencies = inDegree.Any(x => x.Value > 0);
 
-        if (!hasCycle)
+        if (!hasDependencies)
         {
             return new TopologicalSortResult { SortedCommands = schema.JitAssemblyCompilerCommands };
         }

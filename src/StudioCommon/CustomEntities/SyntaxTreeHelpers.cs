@@ -120,9 +120,9 @@ internal static class SyntaxTreeHelpers
     /// Parses "&lt;name&gt; a;" as a top-level statement and takes its declared type. Any other
     /// parse shape throws.
     /// </summary>
-    private static TypeSyntax GetTypeSyntaxFactory(Type i)
+    private static TypeSyntax GetTypeSyntaxFactory(Type type)
     {
-        var compilationUnit = CSharpSyntaxTree.ParseText($"{GetFriendlyFullName(i)} a;") // eg: global::System.Data.DataTable a;
+        var compilationUnit = CSharpSyntaxTree.ParseText($"{GetFriendlyFullName(type)} a;") // eg: global::System.Data.DataTable a;
                                   .GetRoot() as CompilationUnitSyntax;
 
         return (compilationUnit?

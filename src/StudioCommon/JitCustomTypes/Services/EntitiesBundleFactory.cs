@@ -34,7 +34,7 @@ namespace UiPath.StudioCommon.JitCustomTypes.Services
 
             // An explicit bundle name wins over the schema title. When the name is absent and the
             // title yields null, MissingMemberException is thrown.
-            var entity = bundleName ?? schema.GetTitle()?.EnsureValidCSharpIdentifier() ?? throw new MissingMemberException("Title");
+            var entityName = bundleName ?? schema.GetTitle()?.EnsureValidCSharpIdentifier() ?? throw new MissingMemberException("Title");
             // A schema without properties yields an entity with no properties.
             var properties = schema.GetProperties() ?? new Dictionary<string, JsonSchema>();
 
@@ -45,12 +45,12 @@ namespace UiPath.StudioCommon.JitCustomTypes.Services
             return new([
                 new()
                 {
-                    Name = entity,
+                    Name = entityName,
                     BaseType = GetBaseType(GetJsonSchemaType(schema)),
                     Properties = properties.Select(property => new EntityProperty()
                             {
                                 Name = property.Key.EnsureValidCSharpIdentifier(),
-                                Type = (EntityTypeReference)GetJsonSchemaType(property.Value, typeof(object)),
+                                Type = GetJsonSchemaType(property.Value, typeof(object)),
                                 Attributes = property.Key.AddPropertyAttributes()
                             }).ToList()
                 }
@@ -61,8 +61,8 @@ namespace UiPath.StudioCommon.JitCustomTypes.Services
         {
             // An N-format GUID has 32 hex digits, so [26..] keeps the last 6, giving "Json"
             // followed by six hex characters.
-            string str = $"Json{Guid.NewGuid().ToString("N")[26..^0]}";
-            return FromJTokenInternal(source, str);
+            string bundleName = $"Json{Guid.NewGuid().ToString("N")[26..]}";
+            return FromJTokenInternal(source, bundleName);
         }
 
         public virtual EntitiesBundle FromJToken(JToken source, string bundleName)

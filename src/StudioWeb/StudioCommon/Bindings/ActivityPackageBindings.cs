@@ -82,20 +82,20 @@ public class ActivityPackageBindings
         binding.ApplyDefaults();
     }
 
-    private static IEnumerable<BindingDef> FilterSubBindings(ActivityBindingsDef def, BindingDef binding, string actv)
+    private static IEnumerable<BindingDef> FilterSubBindings(ActivityBindingsDef def, BindingDef binding, string activity)
     {
         foreach (var subBinding in binding.SubBindings ?? [])
         {
             // A sub-binding with no activity list applies to every activity; otherwise it is kept
             // only for listed ones.
-            if (subBinding.Activities?.Count is not > 0 || subBinding.Activities.Contains(actv))
+            if (subBinding.Activities?.Count is not > 0 || subBinding.Activities.Contains(activity))
             {
                 var filtered = subBinding with
                 {
                     Activities = null
                 };
                 // Filters recursively so nested sub-bindings follow the same activity rule.
-                filtered.SubBindings = FilterSubBindings(def, filtered, actv).ToList();
+                filtered.SubBindings = FilterSubBindings(def, filtered, activity).ToList();
                 yield return filtered;
             }
         }

@@ -67,7 +67,7 @@ internal static class SchemaTypeGenerator
             .ToList();
     }
 
-    private static Type CreateAgumentCollectionType(ModuleBuilder moduleBuilder, string typeName,
+    private static Type CreateArgumentCollectionType(ModuleBuilder moduleBuilder, string typeName,
         UiPathAutomationEntryPoint entryPoint, ArgumentDirection uniqueDirection)
     {
         // Appending the direction keeps the two collection types distinct, for example
@@ -94,9 +94,9 @@ internal static class SchemaTypeGenerator
         UiPathAutomationEntryPoint entryPoint, string typeName)
     {
         var typeBuilder = moduleBuilder.DefineType(typeName);
-        var inputType = CreateAgumentCollectionType(moduleBuilder, typeName, entryPoint, ArgumentDirection.In);
+        var inputType = CreateArgumentCollectionType(moduleBuilder, typeName, entryPoint, ArgumentDirection.In);
         TypeBuilderHelpers.CreateProperty(typeBuilder, "inputs", inputType);
-        var outputType = CreateAgumentCollectionType(moduleBuilder, typeName, entryPoint, ArgumentDirection.Out);
+        var outputType = CreateArgumentCollectionType(moduleBuilder, typeName, entryPoint, ArgumentDirection.Out);
         TypeBuilderHelpers.CreateProperty(typeBuilder, "outputs", outputType);
         return new(entryPoint, typeBuilder.CreateType()!, inputType, outputType);
     }

@@ -17,23 +17,23 @@ public class WorkflowStateJitInfoDictConverter : JsonConverter<Dictionary<string
     {
         // Copies the options without this converter so the nested Deserialize call uses the
         // default dictionary handling instead of re-entering Read and recursing forever.
-        static JsonSerializerOptions PreprocessOptions(JsonSerializerOptions e)
+        static JsonSerializerOptions PreprocessOptions(JsonSerializerOptions source)
         {
-            var op = new JsonSerializerOptions(e);
-            if (op.Converters is {Count: 0})
-                return op;
+            var copy = new JsonSerializerOptions(source);
+            if (copy.Converters is {Count: 0})
+                return copy;
 
             // The index only advances when nothing is removed, so adjacent instances of this
             // converter are all dropped.
-            for (var i = 0; i < op.Converters.Count;)
+            for (var i = 0; i < copy.Converters.Count;)
             {
-                if (op.Converters[i] is WorkflowStateJitInfoDictConverter)
-                    op.Converters.RemoveAt(i);
+                if (copy.Converters[i] is WorkflowStateJitInfoDictConverter)
+                    copy.Converters.RemoveAt(i);
                 else
                     ++i;
             }
 
-            return op;
+            return copy;
         }
 
         var optionsWithoutThisConverter = PreprocessOptions(options);

@@ -33,14 +33,14 @@ internal static class DictionaryExtensions
             throw new ArgumentException("Element selector is null");
 
         // A null comparer means the key type's default equality is used.
-        var d = new Dictionary<TKey, TElement>(comparer);
+        var dictionary = new Dictionary<TKey, TElement>(comparer);
         foreach (TSource element in source)
         {
             //prevent dictionary error due to duplicate parameters
-            if (d.ContainsKey(keySelector(element)) == false)
-                d.Add(keySelector(element), elementSelector(element));
+            if (dictionary.ContainsKey(keySelector(element)) == false)
+                dictionary.Add(keySelector(element), elementSelector(element));
         }
 
-        return d;
+        return dictionary;
     }
 }

@@ -94,7 +94,7 @@ internal class SafeObjectSchemaGenerator : ISchemaGenerator
                     // A shared type context is wrapped in a new member context first, so the
                     // deprecated flag is not added to every other use of the same type.
                     if (childContext is TypeGenerationContext)
-                        childContext = SafeObjectSchemaGeneratorExtensions.MakeNewComparer(childContext, new List<Attribute>());
+                        childContext = SafeObjectSchemaGeneratorExtensions.MakeNewMemberContext(childContext, new List<Attribute>());
 
                     childContext.Intents.Add(new DeprecatedIntent(true));
                 }
@@ -204,7 +204,7 @@ internal static class SafeObjectSchemaGeneratorExtensions
         _ => throw new NotSupportedException($"Cannot get writability of {info.GetType()}")
     };
 
-    internal static MemberGenerationContext MakeNewComparer(SchemaGenerationContextBase basedOn,
+    internal static MemberGenerationContext MakeNewMemberContext(SchemaGenerationContextBase basedOn,
         List<Attribute> attributes)
     {
         return (MemberGenerationContext)typeof(MemberGenerationContext).GetConstructor(

@@ -323,14 +323,14 @@ internal static class JsonEntitiesBundleFactory
 
         // A property inside an object that is a property value, as in "Foo": { "Bar": 1 }, belongs
         // to the type named Foo.
-        if (property.Parent?.Parent is {Type: JTokenType.Property} && property.Parent.Parent is JProperty jParent1)
-            return jParent1.Name;
+        if (property.Parent?.Parent is {Type: JTokenType.Property} && property.Parent.Parent is JProperty objectOwner)
+            return objectOwner.Name;
 
         // A property inside an object that is an array element, as in "Foo": [{ "Bar": 1 }], also
         // belongs to the type named Foo.
         if (property.Parent?.Parent is {Type: JTokenType.Array} &&
-            property.Parent.Parent.Parent is JProperty jParent2)
-            return jParent2.Name;
+            property.Parent.Parent.Parent is JProperty arrayOwner)
+            return arrayOwner.Name;
 
         // Any other placement, such as objects inside an array that is not a property value, is
         // not supported.
@@ -381,15 +381,15 @@ internal static class JsonEntitiesBundleFactory
         // Callers check that the array is not empty first, so index 0 always exists here.
         var firstType = jArray[0].Type;
 
-        return jArray.All(property =>
+        return jArray.All(element =>
         {
             // Arrays of arrays are rejected even when all the inner arrays would match each other.
-            if (property.Type == JTokenType.Array)
+            if (element.Type == JTokenType.Array)
                 throw new
                         EntitiesBundleFactoryExceptionBuilder(EntitiesBundleFactoryError
                             .PropertyNestedArrays)
                     .WithNodeName(propertyName)
-                    .WithNodePath(property.Path)
+                    .WithNodePath(element.Path)
                     .WithNodeTypes([
                         JTokenType.Array.ToString()
                     ])
@@ -397,12 +397,12 @@ internal static class JsonEntitiesBundleFactory
 
             // Every element must have the same JToken type as the first; for example [1, "a"]
             // fails, and so does [1, 1.5], because Integer and Float are different types.
-            if (property.Type != firstType)
+            if (element.Type != firstType)
                 throw new EntitiesBundleFactoryExceptionBuilder(EntitiesBundleFactoryError.PropertyArrayNotUniform)
                     .WithNodeName(propertyName)
                     .WithNodePath(jArray.Path)
                     .WithNodeTypes([
-                        property.Type.ToString(),
+                        element.Type.ToString(),
                         firstType.ToString()
                     ])
                     .Build();

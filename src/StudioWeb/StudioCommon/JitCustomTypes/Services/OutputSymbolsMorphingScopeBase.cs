@@ -129,9 +129,9 @@ namespace UiPath.StudioWeb.StudioCommon.JitCustomTypes.Services
                 if (exprType.GetGenericTypeDefinition() == typeof(VariableValue<>) ||
                     exprType.GetGenericTypeDefinition() == typeof(VariableReference<>))
                 {
-                    if (expr.GetType().GetProperty("Variable")?.GetValue(expr) is Variable varExp)
+                    if (expr.GetType().GetProperty("Variable")?.GetValue(expr) is Variable variable)
                     {
-                        result = varExp.Name;
+                        result = variable.Name;
                     }
                 }
             }
