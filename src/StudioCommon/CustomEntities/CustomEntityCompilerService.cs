@@ -346,13 +346,13 @@ namespace UiPath.StudioCommon.CustomEntities;
         /// </summary>
         private static ClassDeclarationSyntax GenerateCompilerConfigurationClassDeclaration(EntitiesBundle bundle, CustomDataTypesCompilerOptions options)
         {
-            var classDecl = SyntaxFactory.ClassDeclaration("CompilerConfiguration");
+            var classDecl = SyntaxFactory.ClassDeclaration(CustomTypesConstants.CompilerConfigurationClassName);
             return classDecl
                 .WithModifiers(SyntaxFactory.TokenList(SyntaxFactory.Token(SyntaxKind.InternalKeyword), SyntaxFactory.Token(SyntaxKind.StaticKeyword)))
                 .WithMembers(SyntaxFactory.List(new List<MemberDeclarationSyntax>()
                 {
-                    GenerateMethodThatReturnsSerializableObject("GetBundleJson", bundle),
-                    GenerateMethodThatReturnsSerializableObject("GetCompilerOptionsJson", options)
+                    GenerateMethodThatReturnsSerializableObject(CustomTypesConstants.GetBundleJsonMethodName, bundle),
+                    GenerateMethodThatReturnsSerializableObject(CustomTypesConstants.GetCompilerOptionsJsonMethodName, options)
                 }));
         }
 

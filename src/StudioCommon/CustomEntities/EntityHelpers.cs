@@ -42,7 +42,7 @@ namespace UiPath.StudioCommon.CustomEntities
             AssemblyName assemblyIdentity = viewModelAssembly.GetName();
             // BundleName must be non-null here or Trim throws; the assembly name below uses the
             // untrimmed value.
-            var jitNameSegments = new List<string> { assemblyIdentity.Name, "SWEntities", options.BundleName.Trim() };
+            var jitNameSegments = new List<string> { assemblyIdentity.Name, CustomTypesConstants.EntityAssemblyNameSuffix, options.BundleName.Trim() };
 
             var jitName = string.Join(".", jitNameSegments);
             string encodedHash = string.IsNullOrEmpty(options.Hash) ? null : JitAssemblyUtils.StringToBase64(options.Hash);

@@ -18,7 +18,7 @@ namespace UiPath.StudioCommon.CustomEntities
         /// <summary>
         /// Allows us to detect the bundle assemblies when reloading them from the project
         /// </summary>
-        private static readonly string EntitiesBundlePrefix = "EntitiesBundle";
+        private static readonly string EntitiesBundlePrefix = CustomTypesConstants.EntitiesBundlePrefix;
 
         // A regex which removes the version from the assembly qualified name
         private static readonly Regex PartsRegex = new Regex(@",\s*(Version|Culture|PublicKeyToken)=[^\[^\],]*");
@@ -289,7 +289,7 @@ namespace UiPath.StudioCommon.CustomEntities
             var assemblyName = new List<string>
             {
                 viewModelAssemblyName,
-                "SWEntities",
+                CustomTypesConstants.EntityAssemblyNameSuffix,
                 bundleName.Trim()
             };
 
@@ -305,7 +305,7 @@ namespace UiPath.StudioCommon.CustomEntities
         public static string GetCustomEntitiesNamespace(string viewModelAssemblyName, string bundleName)
         {
             // This is the key name with ".Bundle" appended.
-            return $"{GetCustomEntitiesAssemblyKeyName(viewModelAssemblyName, bundleName)}.Bundle";
+            return GetCustomEntitiesAssemblyKeyName(viewModelAssemblyName, bundleName) + CustomTypesConstants.EntitiesNamespaceSuffix;
         }
     }
 }
