@@ -95,8 +95,7 @@ namespace UiPath.StudioCommon.CustomEntities
                 }
                 else
                 {
-                    var escape = $"_{(int)c:X}_";
-                    sb.Append(escape);
+                    sb.Append($"_{(int)c:X}_");
                 }
             }
 

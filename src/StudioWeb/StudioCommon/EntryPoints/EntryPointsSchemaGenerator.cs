@@ -110,8 +110,7 @@ public static class EntryPointsSchemaGenerator
 
     private static JsonSchema GetArgumentSchema(UiPathAutomationArgument argument)
     {
-        var result = new JsonSchemaBuilder().FromType(argument.Type, _schemaConfig);
-        return result;
+        return new JsonSchemaBuilder().FromType(argument.Type, _schemaConfig);
     }
 }
 

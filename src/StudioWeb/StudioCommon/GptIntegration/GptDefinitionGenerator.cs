@@ -17,8 +17,7 @@ namespace UiPath.StudioWeb.StudioCommon.GptIntegration
             CustomEntityTypeGenerator generator = new CustomEntityTypeGenerator(entityType, entitiesBundle);
             // NormalizeWhitespace adds formatting, since freshly built syntax trees carry no
             // whitespace of their own.
-            var typeDeclarationNode = generator.GenerateTypeDeclaration().NormalizeWhitespace();
-            return typeDeclarationNode.ToFullString();
+            return generator.GenerateTypeDeclaration().NormalizeWhitespace().ToFullString();
         }
     }
 }

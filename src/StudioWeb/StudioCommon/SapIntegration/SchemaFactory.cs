@@ -117,9 +117,7 @@ public static class SchemaFactory
         SchemaGeneratorConfiguration options = CreateGenerationOptions(result);
 
         // Perform the final generation of schema document with refiners, but only of the intermediary type
-        var schema = (JsonSchema)jsonSchemaBuilder.FromType(result.RootType, options);
-
-        return schema;
+        return jsonSchemaBuilder.FromType(result.RootType, options);
     }
 
     /// <summary>

@@ -17,11 +17,9 @@ internal static class SchemaMaps
     /// </summary>
     public static readonly Dictionary<Type, (decimal Min, decimal Max)> DecimalRanges = new Dictionary<Type, (decimal Min, decimal Max)>
     {
-        // The casts select the uint and int decimal constructors; byte, short and ushort have no
-        // decimal constructor of their own.
-        [typeof(byte)] = (decimal.Zero, new decimal((uint)byte.MaxValue)),
-        [typeof(short)] = (new decimal((int)short.MinValue), new decimal((int)short.MaxValue)),
-        [typeof(ushort)] = (decimal.Zero, new decimal((uint)ushort.MaxValue)),
+        [typeof(byte)] = (decimal.Zero, new decimal(byte.MaxValue)),
+        [typeof(short)] = (new decimal(short.MinValue), new decimal(short.MaxValue)),
+        [typeof(ushort)] = (decimal.Zero, new decimal(ushort.MaxValue)),
         [typeof(int)] = (new decimal(int.MinValue), new decimal(int.MaxValue)),
         [typeof(uint)] = (decimal.Zero, new decimal(uint.MaxValue)),
         [typeof(long)] = (new decimal(long.MinValue), new decimal(long.MaxValue)),

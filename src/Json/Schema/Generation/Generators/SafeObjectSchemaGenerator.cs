@@ -166,8 +166,7 @@ internal static class SafeObjectSchemaGeneratorExtensions
                 {
                     if (generatorsBase[i].GetType().FullName == "Json.Schema.Generation.Generators.ObjectSchemaGenerator")
                     {
-                        var newSafeObject = new SafeObjectSchemaGenerator();
-                        generatorsBase[i] = newSafeObject;
+                        generatorsBase[i] = new SafeObjectSchemaGenerator();
                         // Only the first match is replaced.
                         break;
                     }

@@ -105,10 +105,9 @@ internal class ValueDefConverter : JsonConverter<ValueDef>
         // later. Any other token is parsed as an object.
         if(reader.TokenType == JsonTokenType.String)
         {
-            var val = reader.GetString();
             return new ValueDef()
             {
-                Value = val,
+                Value = reader.GetString(),
                 ValueSource = ValueSource.Default
             };
         }
