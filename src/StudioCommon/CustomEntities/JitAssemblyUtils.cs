@@ -191,8 +191,8 @@ namespace UiPath.StudioCommon.CustomEntities
             IReadOnlyList<DataColumn> rowExtendedProperties)
         {
             var dtoArray = schema?.Select(DataColumnDto.FromDataColumn).ToArray();
-            var rowExtRes = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
-            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowExtRes);
+            var rowDtoArray = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
+            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowDtoArray);
         }
 
         public static string GetTypedDataTableObjectHash(string idRef, Type kind,
@@ -200,8 +200,8 @@ namespace UiPath.StudioCommon.CustomEntities
             IReadOnlyList<DataColumn> rowExtendedProperties, ResourceManagerDto resourceManager)
         {
             var dtoArray = schema?.Select(DataColumnDto.FromDataColumn).ToArray();
-            var rowExtRes = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
-            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowExtRes, resourceManager);
+            var rowDtoArray = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
+            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowDtoArray, resourceManager);
         }
 
         public static string GetTypedDataTableObjectHash(string idRef, Type kind,
@@ -209,8 +209,8 @@ namespace UiPath.StudioCommon.CustomEntities
             IReadOnlyList<DataColumn> rowExtendedProperties, ResourceManagerDto resourceManager, IReadOnlyList<NestedRowExtensionDto> nestedRowExtendedProperties)
         {
             var dtoArray = schema?.Select(DataColumnDto.FromDataColumn).ToArray();
-            var rowExtRes = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
-            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowExtRes, resourceManager, nestedRowExtendedProperties);
+            var rowDtoArray = rowExtendedProperties?.Select(DataColumnDto.FromDataColumn).ToArray();
+            return GetTypedDataTableObjectHash(idRef, kind, dtoArray, rowDtoArray, resourceManager, nestedRowExtendedProperties);
         }
 
         /// <summary>
