@@ -15,11 +15,6 @@ namespace UiPath.StudioCommon.CustomEntities
     /// </summary>
     public static class JitAssemblyUtils
     {
-        /// <summary>
-        /// Allows us to detect the bundle assemblies when reloading them from the project
-        /// </summary>
-        private static readonly string EntitiesBundlePrefix = CustomTypesConstants.EntitiesBundlePrefix;
-
         // A regex which removes the version from the assembly qualified name
         private static readonly Regex PartsRegex = new Regex(@",\s*(Version|Culture|PublicKeyToken)=[^\[^\],]*");
 
@@ -35,9 +30,10 @@ namespace UiPath.StudioCommon.CustomEntities
         private static readonly ConcurrentDictionary<Type, string> TypeFullNameCache = new();
 
         /// <summary>
-        /// The result looks like "EntitiesBundle_" plus the bundle hash.
+        /// The result looks like "EntitiesBundle_" plus the bundle hash; the prefix lets the bundle
+        /// assemblies be detected when they are reloaded from the project.
         /// </summary>
-        public static string GetDirectoryName(string bundleHash) => $"{EntitiesBundlePrefix}_{bundleHash}";
+        public static string GetDirectoryName(string bundleHash) => $"{CustomTypesConstants.EntitiesBundlePrefix}_{bundleHash}";
 
         public static string GetSignature(IEnumerable<string> assemblyNames)
         {
